@@ -1,0 +1,12 @@
+using System;
+
+namespace CEScripting.Exceptions
+{
+    public class ScriptEnvironmentException : Exception
+    {
+        public ScriptEnvironmentException(string message)
+            : base(message)
+        {
+        }
+    }
+}
