@@ -1,0 +1,5 @@
+using CEScriptObjects;
+
+public class FileInsertionDownloadScript : FileInsertionDownloadScriptBase
+{
+}
