@@ -65,10 +65,10 @@ namespace CEScripting
                             }
                         }
 
-                        // This flag is set before Create is called. If Create throws, later calls
-                        // skip initialization and workSpace stays null.
-                        IsWorkSpaceInitialized = true;
+                        // The flag is set only once Create has succeeded, so a failed Create is
+                        // tried again on the next call.
                         Scripting.workSpace = MSBuildWorkspace.Create();
+                        IsWorkSpaceInitialized = true;
                     }
                 }
                 catch (ReflectionTypeLoadException ex)
@@ -341,7 +341,7 @@ namespace CEScripting
                     // Renames the first "public class X" declaration to match the file name. The
                     // pattern covers only ASCII letters, digits and underscores, so the class name
                     // must stay in that set.
-                    srcText = Regex.Replace(srcText, "public class [a-z0-9_]*", "public class " + fileName, RegexOptions.IgnoreCase);
+                    srcText = new Regex("public class [a-z0-9_]*", RegexOptions.IgnoreCase).Replace(srcText, "public class " + fileName, 1);
                 }
                 AddDocument(folderName, fileName + ".cs", srcText, updateProject);
             }
@@ -361,7 +361,7 @@ namespace CEScripting
 
                 if (!string.IsNullOrEmpty(srcText))
                 {
-                    srcText = Regex.Replace(srcText, "public class [a-z0-9_]*", "public class " + tmpName, RegexOptions.IgnoreCase);
+                    srcText = new Regex("public class [a-z0-9_]*", RegexOptions.IgnoreCase).Replace(srcText, "public class " + tmpName, 1);
                 }
                 AddDocument(folderName, tmpName + ".cs", srcText, updateProject);
 
@@ -392,7 +392,7 @@ namespace CEScripting
 
                 if (!string.IsNullOrEmpty(srcText))
                 {
-                    srcText = Regex.Replace(srcText, "public class [a-z0-9_]*", "public class " + fileName, RegexOptions.IgnoreCase);
+                    srcText = new Regex("public class [a-z0-9_]*", RegexOptions.IgnoreCase).Replace(srcText, "public class " + fileName, 1);
                 }
                 AddDocument(folderName, fileName + ".cs", srcText);
             }
@@ -847,7 +847,7 @@ namespace CEScripting
                     Name = Path.GetFileNameWithoutExtension(item.Display),
                     Path = item.Display,
                     Version = assembly.Identity.Version.ToString(),
-                    PublicKeyToken = System.Text.Encoding.Default.GetString(assembly.Identity.PublicKeyToken.ToArray())
+                    PublicKeyToken = Convert.ToHexStringLower(assembly.Identity.PublicKeyToken.ToArray())
                 };
 
                 assemblies.Add(ai);
