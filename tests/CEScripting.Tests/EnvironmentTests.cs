@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using CECommon;
 using CEScripting.Exceptions;
 using Microsoft.Build.Locator;
