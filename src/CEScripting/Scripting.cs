@@ -678,11 +678,12 @@ namespace CEScripting
                 {
                     Scripting.IsDirty = true;
 
-                    // The old document is removed first, and any document already holding the new
-                    // name is dropped. This way the re-added document never duplicates a name.
+                    // The old document is removed first. When the name changes, any document already
+                    // holding the new name is dropped, so the rename adds no duplicate name. A rename
+                    // to the same name drops nothing, as a namesake in another folder is another script.
                     Scripting.Project = Scripting.Project.RemoveDocument(doc.Id);
                     var existingDoc = Scripting.Project.Documents.FirstOrDefault(p => p.Name.Equals(newName + ".cs", StringComparison.OrdinalIgnoreCase));
-                    if (existingDoc != null)
+                    if (existingDoc != null && !newName.Equals(oldName, StringComparison.OrdinalIgnoreCase))
                     {
                         Scripting.Project = Scripting.Project.RemoveDocument(existingDoc.Id);
                     }

@@ -48,8 +48,10 @@ namespace CEScripting.Tests
             var raw = Scripting.AddDocument("Error", "Raw.cs", "public class Kept\n{\n}\n");
             Assert.Contains(raw.Id, Scripting.Project.DocumentIds);
 
+            Scripting.AddDocument("Error", "Invoice", "public class Invoice\n{\n}\n", false, true);
             Scripting.OverwriteDocument("Activities", "Invoice", "public class Invoice : ActivityScriptBase\n{\n    int count;\n}\n");
             Assert.Contains("int count;", ScriptProject.Text(Scripting.DocumentLoad("Invoice", "Activities", null)));
+            Assert.Equal(2, Count("Invoice"));
             Scripting.OverwriteDocument("Activities", "Receipt", "public class Template : ActivityScriptBase\n{\n}\n");
             Assert.Contains("public class Receipt", ScriptProject.Text(Scripting.DocumentLoad("Receipt", "Activities", null)));
         }
