@@ -171,37 +171,10 @@ namespace CEScripting
 
         private static Project AddCompilationOptions(Project project)
         {
-            // The positional arguments are overridden by the With calls that follow: Release
-            // optimization, x64 platform, and the module name "<configId>.dll". These settings
-            // apply only to the disk build in CompileSolution, not to the in-memory builds.
-            var options = new CSharpCompilationOptions(
-                OutputKind.DynamicallyLinkedLibrary,
-                false,
-                null,
-                null,
-                null,
-                null,
-                OptimizationLevel.Debug,
-                false,
-                false,
-                null,
-                null,
-                default(System.Collections.Immutable.ImmutableArray<byte>),
-                null,
-                Platform.AnyCpu,
-                ReportDiagnostic.Default,
-                4,
-                null,
-                true,
-                false,
-                null,
-                null,
-                null,
-                null,
-                null,
-                false,
-                MetadataImportOptions.Public,
-                NullableContextOptions.Disable)
+            // The With calls that follow set Release optimization, the x64 platform, and the
+            // module name "<configId>.dll". These settings apply only to the disk build in
+            // CompileSolution, not to the in-memory builds.
+            var options = new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary)
                 .WithOptimizationLevel(OptimizationLevel.Release)
                 .WithPlatform(Platform.X64)
                 .WithModuleName(CECommon.Global.LoadedConfigId.ToString() + ".dll");
