@@ -525,7 +525,7 @@ namespace CEScripting
                     else
                     {
                         var fileName = string.Format("{0}.dll", compilation.AssemblyName);
-                        var filePath = Path.Combine(new string[] { Global.LoadedProjectFolder, @"Assemblies", fileName });
+                        var filePath = Path.Combine(Global.LoadedProjectFolder, "Assemblies", fileName);
 
                         // The DLL is rewritten only when there are unsaved changes or no file
                         // exists yet, and only then is the dirty flag cleared.
@@ -843,7 +843,7 @@ namespace CEScripting
         public static void AddReference(string path)
         {
             Scripting.IsDirty = true;
-            var metadataRef = MetadataReference.CreateFromFile(path).WithProperties(new MetadataReferenceProperties(MetadataImageKind.Assembly, default(System.Collections.Immutable.ImmutableArray<string>), false));
+            var metadataRef = MetadataReference.CreateFromFile(path).WithProperties(new MetadataReferenceProperties(MetadataImageKind.Assembly));
             // Any existing reference with the same display path is removed first, so adding it
             // again does not create a duplicate.
             Scripting.RemoveReference(path);
