@@ -232,15 +232,14 @@ namespace CEScripting
                         var emitResult = compilation.Emit(peStream, pdbStream);
                         if (!emitResult.Success)
                         {
-                            System.Console.WriteLine(string.Join(Environment.NewLine, emitResult.Diagnostics.Select(x => x)));
+                            System.Console.WriteLine(string.Join(Environment.NewLine, emitResult.Diagnostics));
                             return null;
                         }
 
                         // Each call loads a fresh copy of the compiled assembly into the current
                         // domain. Loaded assemblies are never unloaded, so repeated calls
                         // accumulate them.
-                        var res = Assembly.Load(peStream.ToArray(), pdbStream.ToArray());
-                        return res;
+                        return Assembly.Load(peStream.ToArray(), pdbStream.ToArray());
                     }
                 }, cancellationToken);
             }
@@ -574,7 +573,7 @@ namespace CEScripting
                 .ToString()
                 .Replace("public class " + doc.Name.Replace(".cs", ""), "public class " + newName);
 
-            var newDoc = AddDocument(doc.Folders[0], newName + ".cs", newScriptText);
+            AddDocument(doc.Folders[0], newName + ".cs", newScriptText);
         }
         public static void DocumentSave(Document doc)
         {
@@ -669,7 +668,7 @@ namespace CEScripting
                         .ToString()
                         .Replace("public class " + oldName, "public class " + newName);
 
-                    var newDoc = AddDocument(doc.Folders.First(), newName + ".cs", newScriptText);
+                    AddDocument(doc.Folders.First(), newName + ".cs", newScriptText);
                 }
             }
         }
@@ -710,7 +709,7 @@ namespace CEScripting
                     .ToString()
                     .Replace("public class " + doc.Name.Replace(".cs", ""), "public class " + newName);
 
-                var newDoc = AddDocument(doc.Folders[0], newName + ".cs", newScriptText);
+                AddDocument(doc.Folders[0], newName + ".cs", newScriptText);
             }
 
         }
