@@ -393,7 +393,7 @@ namespace CEScripting
             }
             else
             {
-                var script = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.FullName.Contains(CECommon.Global.LoadedConfigId.ToString()));
+                var scriptAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(p => p.FullName.Contains(CECommon.Global.LoadedConfigId.ToString()));
 
                 // Simple mode - get compiled scripts
                 System.Type basetype = null;
@@ -454,7 +454,7 @@ namespace CEScripting
                 // Only types that derive directly from the category base are listed; a subclass of
                 // a subclass is not included. If the script assembly is not loaded, the result is
                 // an empty list.
-                return script?.ExportedTypes.Where(p => p.BaseType == basetype).Select(p => p.Name).ToList() ?? new List<string>() ;
+                return scriptAssembly?.ExportedTypes.Where(p => p.BaseType == basetype).Select(p => p.Name).ToList() ?? new List<string>() ;
 
             }
         }
@@ -593,8 +593,8 @@ namespace CEScripting
             // it is.
             if ((doc == null || string.IsNullOrWhiteSpace(doc.GetTextAsync().Result.ToString())) && isScriptMandatory)
             {
-                string assemlyPath = GetAssemblyDirectory();
-                string scriptingPath = Path.Combine(assemlyPath, "Scripting");
+                string assemblyPath = GetAssemblyDirectory();
+                string scriptingPath = Path.Combine(assemblyPath, "Scripting");
                 if (string.IsNullOrEmpty(defaultName))
                 {
                     // A template lookup is needed but none is named. "Disabled" quietly means no
@@ -927,13 +927,13 @@ namespace CEScripting
                 // upgrade is applied in the same write.
                 foreach (Match match in Regex.Matches(projectText, "(?<=hintPath)[^<]+[<hintpath]", RegexOptions.IgnoreCase))
                 {
-                    var sd = standardDlls.FirstOrDefault(p => match.ToString().Contains(p, StringComparison.OrdinalIgnoreCase));
+                    var standardDll = standardDlls.FirstOrDefault(p => match.ToString().Contains(p, StringComparison.OrdinalIgnoreCase));
 
-                    if (sd != null)
+                    if (standardDll != null)
                     {
                         // The match includes the surrounding ">" and "<", and they are restored in
                         // the replacement text.
-                        projectText = projectText.Replace(match.ToString(), ">" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + sd + "<");
+                        projectText = projectText.Replace(match.ToString(), ">" + Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + standardDll + "<");
                     }
                 }
                 File.WriteAllText(Scripting.Project.FilePath, projectText);
